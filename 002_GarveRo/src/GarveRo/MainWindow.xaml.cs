@@ -13,6 +13,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.IO.Compression;
 using System.Reflection.PortableExecutable;
+using Microsoft.Web.WebView2.Core;
 
 namespace GarveRo
 {
@@ -47,13 +48,20 @@ namespace GarveRo
         public MainWindow()
         {
             InitializeComponent();
+            InitComponent();
         }
 
         public async void InitComponent()
         {
             await LoadSetting(URL_SETTING_JSON);
             WebView.Source = new Uri(URL_SITE);
+            await WebView.EnsureCoreWebView2Async();
             WebView.CoreWebView2.DOMContentLoaded += WebView_DOMContentLoaded;
+        }
+
+        private void WebView_DOMContentLoaded(object s, CoreWebView2DOMContentLoadedEventArgs e)
+        {
+            LogsWriter($"Сайт загружен: {WebView.Source}");
         }
 
         private void ButtonMinimize(object s, RoutedEventArgs e)
@@ -72,6 +80,8 @@ namespace GarveRo
         }
 
         private async void OpenDirectory(object s, RoutedEventArgs e) => await FindeGamesFile();
+
+        private async void ButtonStartClick(object s, RoutedEventArgs e) => await Start();
 
         private void MinimizeSwith(object s, RoutedEventArgs e)
         {
