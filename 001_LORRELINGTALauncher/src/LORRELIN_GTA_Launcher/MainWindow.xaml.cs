@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -43,6 +44,11 @@ namespace LORRELIN_GTA_Launcher
         // undefined connect server from setting json file!
         public string SERVER_IP = "undefined";
         public int SERVER_PORT = 000000;
+
+        public MainWindow()
+        {
+            InitComponent();
+        }
 
         public async void InitComponent()
         {
@@ -307,6 +313,7 @@ namespace LORRELIN_GTA_Launcher
                     {
                         outputRoot += Path.DirectorySeparatorChar;
                     }
+                    Directory.CreateDirectory(outputRoot);
 
                     foreach (var entry in archive.Entries)
                     {
@@ -434,6 +441,32 @@ namespace LORRELIN_GTA_Launcher
 
 
             backgroundWorker1.RunWorkerAsync();
+        }
+
+        private static void OpenLink(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+
+        private void Site_Btn_Click(object s, RoutedEventArgs e) => OpenLink(URL_SITE);
+
+        private void Forum_Btn_Click(object s, RoutedEventArgs e) => OpenLink(URL_FORUM);
+
+        private void Donate_BTn_Click(object s, RoutedEventArgs e) => OpenLink(URL_DONATE);
+
+        private void Lk_Btn_Click(object s, RoutedEventArgs e) => OpenLink(URL_LK);
+
+        private void Minimize_Btn_Click(object s, RoutedEventArgs e)
+        {
+            WindowState = WindowState.Minimized;
+        }
+
+        private void Close_BTN_Click(object s, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void Play_BTN_Click(object s, RoutedEventArgs e)
+        {
+            Process.Start(Path_BTN.Text + "/Games/GTA_LORRELIN_GAME.exe", $"-h {SERVER_IP} -p {SERVER_PORT}");
+            WindowState = WindowState.Minimized;
         }
 
         public static void LogsWriter(string text)
