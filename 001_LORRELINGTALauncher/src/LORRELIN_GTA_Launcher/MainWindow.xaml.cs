@@ -192,7 +192,9 @@ namespace LORRELIN_GTA_Launcher
                             {
                                 hashListLocal[localGamesNameList[i]] = Convert.ToHexString(sha256.ComputeHash(gameFileStream)).ToLowerInvariant();
                             }
-                            hashListOnline[localGamesNameList[i]] = loadSettinsUrl4.Split('\n').First(x => x.Split('|')[0] == localGamesNameList[i]).Split('|')[1].ToString();
+                            var onlineLine = loadSettinsUrl4.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
+                            if (onlineLine == null) continue; // not a file from the online hash list
+                            hashListOnline[localGamesNameList[i]] = onlineLine.Split('|')[1].ToString();
 
                             LogsWriter($"[Local : {hashListLocal[localGamesNameList[i]]}]");
                             LogsWriter($"[Online: {hashListOnline[localGamesNameList[i]]}]");
@@ -282,8 +284,8 @@ namespace LORRELIN_GTA_Launcher
 
         public async Task StartDonwloadGame()
         {
-            var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync("https://launcher.example/downloads/game.zip");
+            using var httpClient = new HttpClient();
+            using var response = await httpClient.GetAsync("https://launcher.example/downloads/game.zip");
 
             response.EnsureSuccessStatusCode();
 
@@ -292,7 +294,7 @@ namespace LORRELIN_GTA_Launcher
 
             File.WriteAllBytes(Path.Combine(documentsPath, "GTA_LORRELIN_GAME.zip"), bytes);
 
-            var response2 = await httpClient.GetAsync("https://launcher.example/downloads/fonts.zip");
+            using var response2 = await httpClient.GetAsync("https://launcher.example/downloads/fonts.zip");
 
             var bytes2 = await response2.Content.ReadAsByteArrayAsync();
             File.WriteAllBytes(Path.Combine(documentsPath, "MTA_RolePlayPinkFont.zip"), bytes2);
@@ -313,7 +315,6 @@ namespace LORRELIN_GTA_Launcher
                     {
                         outputRoot += Path.DirectorySeparatorChar;
                     }
-                    Directory.CreateDirectory(outputRoot);
 
                     foreach (var entry in archive.Entries)
                     {
@@ -325,11 +326,14 @@ namespace LORRELIN_GTA_Launcher
                             continue;
                         }
 
+                        Directory.CreateDirectory(Path.GetDirectoryName(extractedFileName)!);
+                        if (entry.FullName.EndsWith("/")) continue; // directory entry: folder created
+
                         if (IsFileTtf)
                         {
                             entry.ExtractToFile(extractedFileName, overwrite: true);
                         }
-                        else
+                        else if (!File.Exists(extractedFileName)) // keep game files that are already there
                         {
                             entry.ExtractToFile(extractedFileName, overwrite: false);
                         }
@@ -420,20 +424,27 @@ namespace LORRELIN_GTA_Launcher
             {
                 while (true)
                 {
-                    using (HttpClient client = new HttpClient())
+                    try
                     {
-                        var content = await client.GetStringAsync($"https://api.cherrymta.com/Client/Cherries?IP={SERVER_IP}&Port={SERVER_PORT}");
-                        using var responseDocument = JsonDocument.Parse(content);
-                        int? playersCount = responseDocument.RootElement.TryGetProperty("Players", out var players) && players.ValueKind == JsonValueKind.Array ? players.GetArrayLength() : null;
-
-                        Dispatcher.Invoke(() =>
+                        using (HttpClient client = new HttpClient())
                         {
-                            OnlineServer_Txt.Text = $"•Онлайн: {playersCount} игроков";
+                            var content = await client.GetStringAsync($"https://api.cherrymta.com/Client/Cherries?IP={SERVER_IP}&Port={SERVER_PORT}");
+                            using var responseDocument = JsonDocument.Parse(content);
+                            int? playersCount = responseDocument.RootElement.TryGetProperty("Players", out var players) && players.ValueKind == JsonValueKind.Array ? players.GetArrayLength() : null;
 
-                            OBSERVER_ONLINE_TXT.Text = $"•Онлайн: {playersCount} игроков";
-                        });
+                            Dispatcher.Invoke(() =>
+                            {
+                                OnlineServer_Txt.Text = $"•Онлайн: {playersCount} игроков";
 
-                        LogsWriter($"[Launcher observer online]: {playersCount}");
+                                OBSERVER_ONLINE_TXT.Text = $"•Онлайн: {playersCount} игроков";
+                            });
+
+                            LogsWriter($"[Launcher observer online]: {playersCount}");
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        LogsWriter($"[Launcher observer online]: {e.Message}");
                     }
                     await Task.Delay(timerRefreshOnlineSec * 1000);
                 }

@@ -130,6 +130,13 @@ namespace GarveRo
                 webclient.DownloadProgressChanged += (s, e) => Dispatcher.Invoke(() => { ProgressDownloading.Value = e.ProgressPercentage; LoadProgress.Content = $"{e.ProgressPercentage}%"; });
                 webclient.DownloadFileCompleted += async (s, e) =>
                 {
+                    if (e.Error != null || e.Cancelled) // скачивание не удалось: архива нет или он неполный
+                    {
+                        MessageBox.Show("Что-то пошло не так:(И задумайтесь работает ли у вас интернет!", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                        LogsWriter($"Что пошло не так:\n {e.Error?.Message}");
+                        ButtonDownload.Content = "скачать";
+                        return;
+                    }
                     await UnzipArchive(path, path.Replace("launcher_games_path.txt", "")); // распаковка игры
                     File.Delete($@"{path}"); // удаление временного файла zip архива
                     ButtonDownload.Content = "скачать";
@@ -146,12 +153,14 @@ namespace GarveRo
         public async Task UnzipArchive(string archiveFilePath, string outputDirectory, bool IsFileTtf = false)
         {
             int progressbarValue = 0;
+            int extractedEntries = 0;
 
             this.ProgressDownloading.Value = progressbarValue;
 
-            ZipArchive zipArchive = ZipFile.Open(archiveFilePath, ZipArchiveMode.Read); // archiveFilePath ---> path
+            using ZipArchive zipArchive = ZipFile.Open(archiveFilePath, ZipArchiveMode.Read); // archiveFilePath ---> path
             foreach (var i in zipArchive.Entries) // перебор элементов в архиве
             {
+                this.ProgressDownloading.Value = progressbarValue = ++extractedEntries * 100 / zipArchive.Entries.Count;
                 LoadProgress.Content = $"{progressbarValue}%";
 
                 string entryPath = ResolveEntryPath(outputDirectory, i.FullName);
@@ -166,7 +175,8 @@ namespace GarveRo
                 }
                 else if (IsFileTtf == false)
                 {
-                    i.ExtractToFile(entryPath); // распаковка в данную директорию( в нашей папке мы создали папку с именем директории и распаковали в неё файлы)
+                    Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                    i.ExtractToFile(entryPath, true); // распаковка в данную директорию( в нашей папке мы создали папку с именем директории и распаковали в неё файлы)
                 }
             }
 

@@ -37,11 +37,11 @@ namespace MTA_SDK
 
             lsReq = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + MainWindow.HTTP_SERVER_PORT + "/" + resourceName + "/" + functionName + "?json=" + json);
 
-            HttpWebResponse response = (HttpWebResponse)lsReq.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)lsReq.GetResponse();
 
             Stream resStream = response.GetResponseStream();
 
-            StreamReader rdr = new StreamReader(resStream);
+            using StreamReader rdr = new StreamReader(resStream);
 
             retval = rdr.ReadToEnd();
 
