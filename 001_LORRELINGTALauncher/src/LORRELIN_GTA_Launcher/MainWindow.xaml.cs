@@ -187,13 +187,13 @@ namespace LORRELIN_GTA_Launcher
                         // online + 
                         for (int i = 0; i < localGamesNameList.Count; i++)
                         {
+                            var onlineLine = loadSettinsUrl4.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
+                            if (onlineLine == null) continue; // not a file from the online hash list
                             using (var sha256 = System.Security.Cryptography.SHA256.Create())
                             using (var gameFileStream = File.OpenRead(Path_BTN.Text + "/Games/" + localGamesNameList[i]))
                             {
                                 hashListLocal[localGamesNameList[i]] = Convert.ToHexString(sha256.ComputeHash(gameFileStream)).ToLowerInvariant();
                             }
-                            var onlineLine = loadSettinsUrl4.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
-                            if (onlineLine == null) continue; // not a file from the online hash list
                             hashListOnline[localGamesNameList[i]] = onlineLine.Split('|')[1].ToString();
 
                             LogsWriter($"[Local : {hashListLocal[localGamesNameList[i]]}]");
