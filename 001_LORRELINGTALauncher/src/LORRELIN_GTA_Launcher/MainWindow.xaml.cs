@@ -56,7 +56,7 @@ namespace LORRELIN_GTA_Launcher
             // loading setting file
             // start loading etc.
             await LoadSetting("");
-            await FindeGamesFile();
+            await FindGamesFile();
         }
 
         public async Task LoadSetting(string paths)
@@ -92,7 +92,7 @@ namespace LORRELIN_GTA_Launcher
             }
         }
 
-        public async Task FindeGamesFile()
+        public async Task FindGamesFile()
         {
             // local
             string path_folder_laucher_files = Directory.GetCurrentDirectory(); // default
@@ -246,7 +246,7 @@ namespace LORRELIN_GTA_Launcher
                         // file 1: GTA_LORRELIN_GAME.exe
                         // file 2: PinkPaint.ttf - if MTA RP exist
 
-                        await StartDonwloadGame(); // download files
+                        await StartDownloadGame(); // download files
 
                         // unzip if archive with download files
                         await UnzipArchive(
@@ -282,7 +282,7 @@ namespace LORRELIN_GTA_Launcher
             }
         }
 
-        public async Task StartDonwloadGame()
+        public async Task StartDownloadGame()
         {
             using var httpClient = new HttpClient();
             using var response = await httpClient.GetAsync("https://launcher.example/downloads/game.zip");

@@ -71,7 +71,7 @@ namespace GarveRo
 
         private async void ButtonDownloadClick(object s, RoutedEventArgs e)
         {
-            await StartDonwloadGame();
+            await StartDownloadGame();
         }
 
         private void ButtonClose(object s, RoutedEventArgs e)
@@ -79,7 +79,7 @@ namespace GarveRo
             Close();
         }
 
-        private async void OpenDirectory(object s, RoutedEventArgs e) => await FindeGamesFile();
+        private async void OpenDirectory(object s, RoutedEventArgs e) => await FindGamesFile();
 
         private async void ButtonStartClick(object s, RoutedEventArgs e) => await Start();
 
@@ -93,7 +93,7 @@ namespace GarveRo
             Environment.Exit(0);
         }
 
-        public async Task FindeGamesFile()
+        public async Task FindGamesFile()
         {
             string gtapath = this.ListGamesBox.SelectedItem?.ToString();
 
@@ -114,7 +114,7 @@ namespace GarveRo
             File.AppendAllText(logsfile, text + "\n\n");
         }
 
-        public async Task StartDonwloadGame()
+        public async Task StartDownloadGame()
         {
             try
             {
