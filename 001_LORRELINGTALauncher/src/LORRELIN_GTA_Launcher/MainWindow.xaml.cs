@@ -43,7 +43,7 @@ namespace LORRELIN_GTA_Launcher
 
         // undefined connect server from setting json file!
         public string SERVER_IP = "undefined";
-        public int SERVER_PORT = 000000;
+        public int SERVER_PORT = 0;
 
         public MainWindow()
         {
@@ -63,10 +63,9 @@ namespace LORRELIN_GTA_Launcher
         {
             using (var httpClient = new HttpClient())
             {
-                var resultUrl1 = httpClient.GetStringAsync(URL_SETTING_JSON);
-                var loadSettinsUrl1 = await resultUrl1;
+                var settingsJson = await httpClient.GetStringAsync(URL_SETTING_JSON);
 
-                var settings = JsonSerializer.Deserialize<Settings>(loadSettinsUrl1);
+                var settings = JsonSerializer.Deserialize<Settings>(settingsJson);
 
                 URL_SITE = settings.LinkSite;
                 URL_FORUM = settings.LinkForum;
@@ -95,7 +94,7 @@ namespace LORRELIN_GTA_Launcher
         public async Task FindGamesFile()
         {
             // local
-            string path_folder_laucher_files = Directory.GetCurrentDirectory(); // default
+            string path_folder_launcher_files = Directory.GetCurrentDirectory(); // default
 
             List<string> localGamesNameList = new List<string>();
 
@@ -106,7 +105,7 @@ namespace LORRELIN_GTA_Launcher
 
             // default load setting path
             // find games
-            Path_BTN.Text = path_folder_laucher_files;
+            Path_BTN.Text = path_folder_launcher_files;
 
             // show settings from json file
             Logs.Text = string.Empty;
@@ -114,7 +113,7 @@ namespace LORRELIN_GTA_Launcher
             DirectoryInfo directoryInfo = new DirectoryInfo(Path_BTN.Text + "/Games");
 
             // find games on local path 
-            if (Directory.Exists(path_folder_laucher_files + "/Games"))
+            if (Directory.Exists(path_folder_launcher_files + "/Games"))
             {
                 LogsWriter($"[Global> Server directory finded...OK]");
 
@@ -129,9 +128,9 @@ namespace LORRELIN_GTA_Launcher
                 // loading MTA game scipet
                 if (MTA_PATCH_TXT.Text != String.Empty)
                 {
-                    // patch to MTA SA game files
-                    string phat_str = MTA_PATCH_TXT.Text;
-                    if (File.Exists(phat_str + "/Games/MTA/multitheftauto.exe") && Directory.Exists(phat_str + "/Games/MTA"))
+                    // path to MTA SA game files
+                    string mtaPath = MTA_PATCH_TXT.Text;
+                    if (File.Exists(mtaPath + "/Games/MTA/multitheftauto.exe") && Directory.Exists(mtaPath + "/Games/MTA"))
                     {
                         LogsWriter($"[MTAia game state > + script MTA RolePlay - Launcher files...OK]");
                     }
@@ -147,9 +146,8 @@ namespace LORRELIN_GTA_Launcher
 
                 using (var httpClient = new HttpClient())
                 {
-                    var resultUrl2 = httpClient.GetStringAsync(URL_CHECK_GAMES); // get file with names
-                    var loadSettinsUrl2 = await resultUrl2;
-                    var gamesNames = loadSettinsUrl2.Split(';');
+                    var gamesInfo = await httpClient.GetStringAsync(URL_CHECK_GAMES); // get file with names
+                    var gamesNames = gamesInfo.Split(';');
 
                     // games need create
                     List<string> gameNeedDownload = new List<string>();
@@ -180,21 +178,20 @@ namespace LORRELIN_GTA_Launcher
                         Dictionary<string, string> hashListOnline = new Dictionary<string, string>();
 
 
-                        var resultUrl4 = httpClient.GetStringAsync(URL_GAMES); // load data games state
-                        var loadSettinsUrl4= await resultUrl4;
+                        var gamesHashList = await httpClient.GetStringAsync(URL_GAMES); // load data games state
 
                         // local -
                         // online + 
                         for (int i = 0; i < localGamesNameList.Count; i++)
                         {
-                            var onlineLine = loadSettinsUrl4.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
+                            var onlineLine = gamesHashList.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
                             if (onlineLine == null) continue; // not a file from the online hash list
                             using (var sha256 = System.Security.Cryptography.SHA256.Create())
                             using (var gameFileStream = File.OpenRead(Path_BTN.Text + "/Games/" + localGamesNameList[i]))
                             {
                                 hashListLocal[localGamesNameList[i]] = Convert.ToHexString(sha256.ComputeHash(gameFileStream)).ToLowerInvariant();
                             }
-                            hashListOnline[localGamesNameList[i]] = onlineLine.Split('|')[1].ToString();
+                            hashListOnline[localGamesNameList[i]] = onlineLine.Split('|')[1];
 
                             LogsWriter($"[Local : {hashListLocal[localGamesNameList[i]]}]");
                             LogsWriter($"[Online: {hashListOnline[localGamesNameList[i]]}]");
@@ -363,10 +360,10 @@ namespace LORRELIN_GTA_Launcher
 
             if (File.Exists(Path_BTN.Text + "/MTA_SA_PATH_INFO.txt"))
             {
-                Stream file1 = File.Open(Path_BTN.Text + "/MTA_SA_PATH_INFO.txt", FileMode.Open);
-                using var reader = new StreamReader(file1);
+                Stream pathInfoFile = File.Open(Path_BTN.Text + "/MTA_SA_PATH_INFO.txt", FileMode.Open);
+                using var reader = new StreamReader(pathInfoFile);
                 {
-                    string path_mta_sa = await reader.ReadToEndAsync(); ;
+                    string path_mta_sa = await reader.ReadToEndAsync();
 
                     if (Directory.Exists(Path_BTN.Text + path_mta_sa + "/Games/MTA/MTA"))
                     {
