@@ -100,7 +100,7 @@ namespace GarveRo
             if (gtapath != null)
             {
                 string path = System.AppDomain.CurrentDomain.BaseDirectory;
-                Process.Start("explorer.exe", $@"{path}");
+                Process.Start("explorer.exe", path);
             }
             else
             {
@@ -138,10 +138,10 @@ namespace GarveRo
                         return;
                     }
                     await UnzipArchive(path, path.Replace("launcher_games_path.txt", "")); // распаковка игры
-                    File.Delete($@"{path}"); // удаление временного файла zip архива
+                    File.Delete(path); // удаление временного файла zip архива
                     ButtonDownload.Content = "скачать";
                 };
-                webclient.DownloadFileAsync(new Uri(URL_GAMES), $@"{path}");
+                webclient.DownloadFileAsync(new Uri(URL_GAMES), path);
             }
             catch (Exception e)
             {
@@ -158,25 +158,25 @@ namespace GarveRo
             this.ProgressDownloading.Value = progressbarValue;
 
             using ZipArchive zipArchive = ZipFile.Open(archiveFilePath, ZipArchiveMode.Read); // archiveFilePath ---> path
-            foreach (var i in zipArchive.Entries) // перебор элементов в архиве
+            foreach (var entry in zipArchive.Entries) // перебор элементов в архиве
             {
                 this.ProgressDownloading.Value = progressbarValue = ++extractedEntries * 100 / zipArchive.Entries.Count;
                 LoadProgress.Content = $"{progressbarValue}%";
 
-                string entryPath = ResolveEntryPath(outputDirectory, i.FullName);
+                string entryPath = ResolveEntryPath(outputDirectory, entry.FullName);
                 if (entryPath == null) // путь за пределами папки игры
                 {
                     continue;
                 }
 
-                if (i.FullName.EndsWith("/") || i.FullName.EndsWith(@"\")) // если директория
+                if (entry.FullName.EndsWith("/") || entry.FullName.EndsWith(@"\")) // если директория
                 {
                     Directory.CreateDirectory(entryPath); // создание папки с именем директории
                 }
                 else if (IsFileTtf == false)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
-                    i.ExtractToFile(entryPath, true); // распаковка в данную директорию( в нашей папке мы создали папку с именем директории и распаковали в неё файлы)
+                    entry.ExtractToFile(entryPath, true); // распаковка в данную директорию( в нашей папке мы создали папку с именем директории и распаковали в неё файлы)
                 }
             }
 
