@@ -29,15 +29,15 @@ namespace MTA_SDK
 
             string retval = "null";
 
-            HttpWebRequest lsReq;
+            HttpWebRequest request;
 
 
 
             string json = Uri.EscapeDataString(args.ConvertToJSONString());
 
-            lsReq = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + MainWindow.HTTP_SERVER_PORT + "/" + resourceName + "/" + functionName + "?json=" + json);
+            request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + MainWindow.HTTP_SERVER_PORT + "/" + resourceName + "/" + functionName + "?json=" + json);
 
-            using HttpWebResponse response = (HttpWebResponse)lsReq.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
             Stream resStream = response.GetResponseStream();
 
