@@ -179,12 +179,13 @@ namespace LORRELIN_GTA_Launcher
 
 
                         var gamesHashList = await httpClient.GetStringAsync(URL_GAMES); // load data games state
+                        var onlineLines = gamesHashList.Split('\n');
 
                         // local -
                         // online + 
                         for (int i = 0; i < localGamesNameList.Count; i++)
                         {
-                            var onlineLine = gamesHashList.Split('\n').FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
+                            var onlineLine = onlineLines.FirstOrDefault(x => x.Split('|')[0] == localGamesNameList[i]);
                             if (onlineLine == null) continue; // not a file from the online hash list
                             using (var sha256 = System.Security.Cryptography.SHA256.Create())
                             using (var gameFileStream = File.OpenRead(Path_BTN.Text + "/Games/" + localGamesNameList[i]))
